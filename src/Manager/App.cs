@@ -173,7 +173,7 @@ namespace TaldeVia.Manager
             AddinDir = GetAddinDir();
             AppDomain.CurrentDomain.UnhandledException += CurrentDomain_UnhandledException;
             string versionStr = GetVersionStr();
-            String dir = AddinDir + @"\" + versionStr;
+            String dir = Path.Combine(AddinDir, versionStr);
             logHelp = new LogHelper(dir);
             // 初始化日志配置信息
             InitIniData(dir);
@@ -535,7 +535,7 @@ namespace TaldeVia.Manager
         {
             try
             {
-                path += @"\version.ini";
+                path = Path.Combine(path, "version.ini");
                 if (File.Exists(path))
                 {
                     var parser = new IniParser.FileIniDataParser();
@@ -607,18 +607,18 @@ namespace TaldeVia.Manager
         {
             ClearLastQtExe();
 
-            var instancepath = Environment.CurrentDirectory.ToString() + "\\BravevioAddIn.exe";
+            var instancepath = Path.Combine(Environment.CurrentDirectory.ToString(), "BravevioAddIn.exe");
             Log(instancepath);
             if (!File.Exists(instancepath))
             {
                 instancepath = GetAddinDir();
-                instancepath += "\\BravevioAddIn.exe";
+                instancepath = Path.Combine(instancepath, "BravevioAddIn.exe");
             }
             if (!File.Exists(instancepath))
             {
                 instancepath = GetAddinDir();
                 String versionStr = GetVersionStr();
-                instancepath = instancepath + @"\" + versionStr + @"\HiteAddIn.exe";
+                instancepath = Path.Combine(instancepath, versionStr, "HiteAddIn.exe");
             }
             if (File.Exists(instancepath))
             {
