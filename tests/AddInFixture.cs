@@ -138,7 +138,7 @@ namespace TaldeVia.Tests
             this.addIn = addIn;
         }
 
-        protected Presentation Show(bool presenterView, int screenStatus)
+        private Presentation Show(bool presenterView, int screenStatus)
         {
             var presentation = addIn.Open();
             shown.Add(presentation);
@@ -154,13 +154,13 @@ namespace TaldeVia.Tests
         /// MsoTriState is embedded in the add-in as an interop type, which another assembly can't
         /// name; these go by its member names.
         /// </summary>
-        protected static void SetTriState(object target, string property, string value)
+        private static void SetTriState(object target, string property, string value)
         {
             var info = target.GetType().GetProperty(property);
             info.SetValue(target, Enum.Parse(info.PropertyType, value));
         }
 
-        protected static string GetTriState(object target, string property)
+        private static string GetTriState(object target, string property)
         {
             return target.GetType().GetProperty(property).GetValue(target).ToString();
         }

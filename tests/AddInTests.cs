@@ -77,24 +77,18 @@ namespace TaldeVia.Tests
         public void NativePresentationRunsMovesAndColoursTheShow()
         {
             var presentation = addIn.Open();
+            shown.Add(presentation);
             SetTriState(presentation.SlideShowSettings, "ShowPresenterView", "msoTrue");
             INativePresentation native = App.Instance.GetPowerPoint();
             native.ChangeSlide(2);
             native.SlideRun();
-            try
-            {
-                Assert.Equal(1, native.PageIndex);
-                native.Go(2);
-                Assert.Equal(2, native.PageIndex);
-                native.GoCurrentSlide();
-                Assert.Equal(1, native.PageIndex);
-                App.Instance.ActivePresentation.ChangeColor(0x0000FF);
-                Assert.Equal(0x0000FF, presentation.SlideShowWindow.View.PointerColor.RGB);
-            }
-            finally
-            {
-                presentation.SlideShowWindow?.View.Exit();
-            }
+            Assert.Equal(1, native.PageIndex);
+            native.Go(2);
+            Assert.Equal(2, native.PageIndex);
+            native.GoCurrentSlide();
+            Assert.Equal(1, native.PageIndex);
+            App.Instance.ActivePresentation.ChangeColor(0x0000FF);
+            Assert.Equal(0x0000FF, presentation.SlideShowWindow.View.PointerColor.RGB);
 
             string desktop = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
             Directory.CreateDirectory(desktop);
