@@ -63,6 +63,9 @@ namespace TaldeVia.Tests
         [InlineData("slideNext")]
         [InlineData("{0}::7")]
         [InlineData("{0}.none::slideNext")]
+        [InlineData("{0}.none::2")]
+        [InlineData("{0}.none::refresh")]
+        [InlineData("{0}.none::image::0")]
         public void AFaultyCommandMovesNothingAndTheNextIsServed(string command)
         {
             string fullName = Show(true, 1).FullName;
@@ -80,6 +83,9 @@ namespace TaldeVia.Tests
             shown.Add(presentation);
             SetTriState(presentation.SlideShowSettings, "ShowPresenterView", "msoTrue");
             INativePresentation native = App.Instance.GetPowerPoint();
+            native.SlideRun();
+            Assert.Equal(0, native.PageIndex);
+            presentation.SlideShowWindow.View.Exit();
             native.ChangeSlide(2);
             native.SlideRun();
             Assert.Equal(1, native.PageIndex);
@@ -89,6 +95,8 @@ namespace TaldeVia.Tests
             Assert.Equal(1, native.PageIndex);
             App.Instance.ActivePresentation.ChangeColor(0x0000FF);
             Assert.Equal(0x0000FF, presentation.SlideShowWindow.View.PointerColor.RGB);
+            NativePresentation.SetSlideClick(presentation.FullName, "slideNext");
+            Assert.Equal("slideNext", NativePresentation.GetSlideClick(presentation.FullName + ".other"));
 
             string desktop = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
             Directory.CreateDirectory(desktop);

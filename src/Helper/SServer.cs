@@ -19,7 +19,6 @@ namespace TaldeVia.Helper {
         private Thread threadReceive;
         public bool isrun = true;
         private Socket socket;
-        private RequestHandler Request = new RequestHandler();
 
 
         public void StartServer() {
@@ -65,18 +64,22 @@ namespace TaldeVia.Helper {
         /// </summary>
         /// <param name="socket"></param>
         private void Receive(object socket) {
+            // Each client has its own frame buffer, and its decoder keeps a UTF-8 character split
+            // across two reads until the rest arrives.
+            RequestHandler Request = new RequestHandler();
+            Decoder decoder = Encoding.UTF8.GetDecoder();
             try {
                 Socket myClient = (Socket)socket;
                 while(true) {
-                    // A UTF-8 character split across two reads decodes wrongly, because each read
-                    // is decoded by itself.
                     byte[] byteRec = new byte[20000];
                     int rec = myClient.Receive(byteRec);
                     if(rec == 0) {
                         App.Instance.Log("receive fail: connection closed");
                         break;
                     }
-                    var recStr = Encoding.UTF8.GetString(byteRec, 0, rec);
+                    char[] chars = new char[decoder.GetCharCount(byteRec, 0, rec)];
+                    decoder.GetChars(byteRec, 0, rec, chars, 0);
+                    var recStr = new string(chars);
                     var requests = Request.GetActualString(recStr);
 
                     for(int i = 0; i < requests.Length; i++) {
@@ -92,6 +95,9 @@ namespace TaldeVia.Helper {
             }
             catch(Exception er) {
                 App.Instance.Log("receive fail:" + er.Message);
+            }
+            finally {
+                ((Socket)socket).Close();
             }
 
         }
@@ -128,7 +134,7 @@ namespace TaldeVia.Helper {
 
             serverSocket.Close();
             // Thread.Abort; closing serverSocket first makes the blocked Accept throw.
-            listenThread.Abort();
+            listenThread?.Abort();
             if (threadReceive != null){
                 threadReceive.Abort();
 

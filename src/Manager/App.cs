@@ -3,6 +3,7 @@ using TaldeVia.Interface;
 using TaldeVia.Models;
 using Microsoft.Office.Interop.PowerPoint;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -39,12 +40,12 @@ namespace TaldeVia.Manager
 
         public string Version { get; private set; } = "8.3.2.20200220";
         //保存ppt的引用信息
-        private Dictionary<string, string> DoubleModelCache = new Dictionary<string, string>();
+        private ConcurrentDictionary<string, string> DoubleModelCache = new ConcurrentDictionary<string, string>();
 
-        private Dictionary<string, Size> DoubleModelScaleSizeCache = new Dictionary<string, Size>();
+        private ConcurrentDictionary<string, Size> DoubleModelScaleSizeCache = new ConcurrentDictionary<string, Size>();
 
         // pptFullName   singleInit
-        private Dictionary<string, bool> DoubleModelBlackScreenCache = new Dictionary<string, bool>();
+        private ConcurrentDictionary<string, bool> DoubleModelBlackScreenCache = new ConcurrentDictionary<string, bool>();
 
         // 保存准备界面的窗口大小
         private PpWindowState m_prepareWindowState = PpWindowState.ppWindowNormal;
@@ -211,25 +212,28 @@ namespace TaldeVia.Manager
         private void ElapsedEventHandler(object sender, ElapsedEventArgs e)
         {
             Instance.Log("ElapsedEventHandler");
-            try
+            lock (locker)
             {
-                if (!string.IsNullOrEmpty(m_strPPTFullName) && DoubleModelCache.ContainsKey(m_strPPTFullName) && DoubleModelCache[m_strPPTFullName] == m_LnPage)
+                try
                 {
-                    SlideShowWindow Wn = NativePresentation.GetSlideShowWindow(m_strPPTFullName);
-                    // SlideIndex is 1-based; the export is requested for curIndex - 1, matching
-                    // the 0-based index sent to the helper in "SlideSwitch".
-                    int curIndex = (int)Wn.View.Slide.SlideIndex;
-                    CreateSlideImage(Wn.Presentation, curIndex - 1);
-                    // The timer fires 500 ms after the last slide change, so rapid paging exports
-                    // only the slide finally shown; the field is cleared after export so a stale
-                    // name cannot trigger a second export.
-                    m_strPPTFullName = "";
+                    if (!string.IsNullOrEmpty(m_strPPTFullName) && DoubleModelCache.ContainsKey(m_strPPTFullName) && DoubleModelCache[m_strPPTFullName] == m_LnPage)
+                    {
+                        SlideShowWindow Wn = NativePresentation.GetSlideShowWindow(m_strPPTFullName);
+                        // SlideIndex is 1-based; the export is requested for curIndex - 1, matching
+                        // the 0-based index sent to the helper in "SlideSwitch".
+                        int curIndex = (int)Wn.View.Slide.SlideIndex;
+                        CreateSlideImage(Wn.Presentation, curIndex - 1);
+                        // The timer fires 500 ms after the last slide change, so rapid paging exports
+                        // only the slide finally shown; the field is cleared after export so a stale
+                        // name cannot trigger a second export.
+                        m_strPPTFullName = "";
+                    }
                 }
-            }
-            catch (Exception ex)
-            {
-                m_strPPTFullName = "";
-                Instance.Log("ElapsedEventHandler err:" + ex.Message);
+                catch (Exception ex)
+                {
+                    m_strPPTFullName = "";
+                    Instance.Log("ElapsedEventHandler err:" + ex.Message);
+                }
             }
         }
         private void initSlideTimer()
@@ -262,8 +266,8 @@ namespace TaldeVia.Manager
                 {
                     NativePresentation.RemoveSlideShowWindow(presentation.FullName);
 
-                    DoubleModelCache.Remove(presentation.FullName);
-                    DoubleModelScaleSizeCache.Remove(presentation.FullName);
+                    DoubleModelCache.TryRemove(presentation.FullName, out _);
+                    DoubleModelScaleSizeCache.TryRemove(presentation.FullName, out _);
 
                     m_server.send_Data("SlideShowEnd::" + presentation.FullName);
                 }
@@ -288,11 +292,14 @@ namespace TaldeVia.Manager
                 {
                     try
                     {
-                        m_strPPTFullName = Wn.Presentation.FullName;
-                        // Stop then Start restarts the 500 ms countdown, so each new slide change
-                        // postpones the pending export instead of queuing another.
-                        m_slide2ImageTimer.Stop();
-                        m_slide2ImageTimer.Start();
+                        lock (locker)
+                        {
+                            m_strPPTFullName = Wn.Presentation.FullName;
+                            // Stop then Start restarts the 500 ms countdown, so each new slide change
+                            // postpones the pending export instead of queuing another.
+                            m_slide2ImageTimer.Stop();
+                            m_slide2ImageTimer.Start();
+                        }
                     }
                     catch (Exception ex)
                     {
@@ -304,7 +311,7 @@ namespace TaldeVia.Manager
                 // this presentation after the next "show done" signal.
                 if (DoubleModelBlackScreenCache.ContainsKey(Wn.Presentation.FullName))
                 {
-                    DoubleModelBlackScreenCache.Remove(Wn.Presentation.FullName);
+                    DoubleModelBlackScreenCache.TryRemove(Wn.Presentation.FullName, out _);
                 }
                 // The helper receives a 0-based page index: slide 3 is reported as "2".
                 m_server.send_Data("SlideSwitch::" + Wn.Presentation.FullName + "::" + (curIndex - 1).ToString());
@@ -378,7 +385,7 @@ namespace TaldeVia.Manager
                 if (screenStatus == 2)
                 {//双屏
                  //记录页面对应的模式 开始放映之前设置为副屏模式
-                    DoubleModelCache.Add(Wn.Presentation.FullName, m_Copy);
+                    DoubleModelCache.TryAdd(Wn.Presentation.FullName, m_Copy);
 
                     // 双屏时记录比例
                     float widthTmp = Wn.Presentation.PageSetup.SlideWidth;
@@ -657,7 +664,7 @@ namespace TaldeVia.Manager
                     CreateSlideImage(Wn.Presentation, Wn.Presentation.Slides.Count);
                     m_server.send_Data("LnPageSlideChange::" + Wn.Presentation.FullName);
 
-                    DoubleModelBlackScreenCache.Add(Wn.Presentation.FullName, true);
+                    DoubleModelBlackScreenCache.TryAdd(Wn.Presentation.FullName, true);
                 }
             }
             catch (Exception VarEx)
@@ -797,11 +804,12 @@ namespace TaldeVia.Manager
             }
             else if (strStyle == "refresh")
             {
-                // Unlike other commands there is no null check or try here; an unknown name throws
-                // out of the handler.
                 SlideShowWindow Wn = NativePresentation.GetSlideShowWindow(pptFullName);
-                int curIndex = Wn.View.Slide.SlideIndex;
-                Wn.View.GotoSlide(curIndex, MsoTriState.msoTrue);
+                if (Wn != null)
+                {
+                    int curIndex = Wn.View.Slide.SlideIndex;
+                    Wn.View.GotoSlide(curIndex, MsoTriState.msoTrue);
+                }
             }
             else if (strStyle == "active")
             {
@@ -821,9 +829,12 @@ namespace TaldeVia.Manager
             else if (strStyle == "image" && array.Count() > 2)
             {
                 SlideShowWindow Wn = NativePresentation.GetSlideShowWindow(pptFullName);
-                // The helper sends a 0-based index, so 1 is added before the 1-based slide lookup.
-                CreateSlideImage(Wn.Presentation, Convert.ToInt32(array[2]) + 1);
-                m_server.send_Data("image::" + Wn.Presentation.FullName + "::" + array[2]);
+                if (Wn != null)
+                {
+                    // The helper sends a 0-based index, so 1 is added before the 1-based slide lookup.
+                    CreateSlideImage(Wn.Presentation, Convert.ToInt32(array[2]) + 1);
+                    m_server.send_Data("image::" + Wn.Presentation.FullName + "::" + array[2]);
+                }
             }
 
             // The command is tested by substring for mode switches, and only for presentations
@@ -881,9 +892,7 @@ namespace TaldeVia.Manager
         private void WpsSingleModelActivate(SlideShowWindow Wn)
         {
             var pptName = Wn?.Presentation.FullName;
-            // The Wn null test comes after ContainsKey, which throws on a null pptName; that
-            // exception reaches the callers' catch blocks.
-            if (!isPowerPnt && !DoubleModelCache.ContainsKey(pptName) && Screen.AllScreens.Count() > 1 && Wn != null)
+            if (Wn != null && !isPowerPnt && !DoubleModelCache.ContainsKey(pptName) && Screen.AllScreens.Count() > 1)
             {
                 Wn.Application.Activate();
             }

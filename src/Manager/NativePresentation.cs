@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
@@ -18,16 +19,16 @@ namespace TaldeVia.Manager
 
         /// <summary>
         /// Shared by every instance and keyed by presentation FullName; ChangeSlide writes it, and
-        /// SlideNumber throws KeyNotFoundException if nothing was stored for the file.
+        /// SlideNumber gives 1 if nothing was stored for the file.
         /// </summary>
         static Dictionary<string, int> _slideNumbers = new Dictionary<string, int>();
-        static Dictionary<string, NativePresentation> _pres = new Dictionary<string, NativePresentation>();
+        static ConcurrentDictionary<string, NativePresentation> _pres = new ConcurrentDictionary<string, NativePresentation>();
         static Dictionary<string, int> _presCurSlideNum = new Dictionary<string, int>(); // 檔名對應該檔案最新的頁碼
         /// <summary>
         /// Keys here are chosen by callers of SetSlideShowWindow, so they need not match the
         /// FullName keys of the other maps.
         /// </summary>
-        public static Dictionary<string, SlideShowWindow> _slideShowWindow = new Dictionary<string, SlideShowWindow>(); // 放投影或操控畫面的slideshowwindow
+        public static ConcurrentDictionary<string, SlideShowWindow> _slideShowWindow = new ConcurrentDictionary<string, SlideShowWindow>(); // 放投影或操控畫面的slideshowwindow
         static Dictionary<string, Microsoft.Office.Core.MsoTriState> PresentationSaveStatus =
             new Dictionary<string, Microsoft.Office.Core.MsoTriState>();// true=saved, false=unsaved
         static Dictionary<string, string> _slideClick = new Dictionary<string, string>(); // 雙螢幕時下一步是點完還是下一頁
@@ -41,9 +42,8 @@ namespace TaldeVia.Manager
         }
         public static string GetSlideClick(string key)
         {
-            // The default applies only while the map is completely empty; once any key is set,
-            // asking for a missing key throws KeyNotFoundException.
-            if (_slideClick.Count() == 0)
+            // The default applies to any key that has not been set.
+            if (!_slideClick.ContainsKey(key))
             {
                 return "slideNext";
             }
@@ -66,14 +66,13 @@ namespace TaldeVia.Manager
         {
             if (_slideShowWindow.ContainsKey(key))
             {
-                _slideShowWindow.Remove(key);
+                _slideShowWindow.TryRemove(key, out _);
             }
         }
 
         /// <summary>
         /// Returns the key of the first stored window whose show has reached ppSlideShowDone, or an
-        /// empty string if none has. On a COM error it returns the exception message, so callers
-        /// cannot tell it from a key by type alone.
+        /// empty string if none has or on a COM error.
         /// </summary>
         public static string GetDoubleScreenShowDone()
         {
@@ -89,7 +88,7 @@ namespace TaldeVia.Manager
             }catch(System.Exception ex)
             {
                 PPTAddIn.Instance.Log("GetDoubleScreenShowDone err:" + ex.Message);
-                return ex.Message;
+                return "";
             }
 
             return "";
@@ -159,7 +158,7 @@ namespace TaldeVia.Manager
         {
             if (presentation != null && _pres.ContainsKey(presentation.FullName))
             {
-                _pres.Remove(presentation.FullName);
+                _pres.TryRemove(presentation.FullName, out _);
             }
         }
 
@@ -222,8 +221,9 @@ namespace TaldeVia.Manager
         /// </summary>
         public int SlideNumber
         {
-            // One-based, so callers subtract 1 before passing it to the zero-based Go.
-            get { return _slideNumbers[ActivePresentation?.FullName]; }
+            // One-based, so callers subtract 1 before passing it to the zero-based Go; slide 1
+            // until ChangeSlide stores a number for the file.
+            get { return _slideNumbers.TryGetValue(ActivePresentation?.FullName, out int slideNumber) ? slideNumber : 1; }
 
 
         }
@@ -386,12 +386,16 @@ namespace TaldeVia.Manager
         {
             PPTAddIn.Instance.Log($"ChangePointer({color})");
 
-            Microsoft.Office.Interop.PowerPoint.ColorFormat _color = ActivePresentation?.SlideShowWindow?.View.PointerColor;
-            if (_color != null)
+            try
             {
-                // The int is passed through as the COM RGB value unchanged.
-                _color.RGB = color;
+                Microsoft.Office.Interop.PowerPoint.ColorFormat _color = ActivePresentation?.SlideShowWindow?.View.PointerColor;
+                if (_color != null)
+                {
+                    // The int is passed through as the COM RGB value unchanged.
+                    _color.RGB = color;
+                }
             }
+            catch { }
         }
 
         public override bool CheckFileNameInDesktop(string name)
