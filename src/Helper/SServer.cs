@@ -66,10 +66,10 @@ namespace TaldeVia.Helper {
         private void Receive(object socket) {
             // Each client has its own frame buffer, and its decoder keeps a UTF-8 character split
             // across two reads until the rest arrives.
-            RequestHandler Request = new RequestHandler();
+            RequestHandler request = new RequestHandler();
             Decoder decoder = Encoding.UTF8.GetDecoder();
+            Socket myClient = (Socket)socket;
             try {
-                Socket myClient = (Socket)socket;
                 while(true) {
                     byte[] byteRec = new byte[20000];
                     int rec = myClient.Receive(byteRec);
@@ -80,7 +80,7 @@ namespace TaldeVia.Helper {
                     char[] chars = new char[decoder.GetCharCount(byteRec, 0, rec)];
                     decoder.GetChars(byteRec, 0, rec, chars, 0);
                     var recStr = new string(chars);
-                    var requests = Request.GetActualString(recStr);
+                    var requests = request.GetActualString(recStr);
 
                     for(int i = 0; i < requests.Length; i++) {
                         // This throws if no handler is attached; the exception ends this client's
@@ -97,7 +97,7 @@ namespace TaldeVia.Helper {
                 App.Instance.Log("receive fail:" + er.Message);
             }
             finally {
-                ((Socket)socket).Close();
+                myClient.Close();
             }
 
         }
