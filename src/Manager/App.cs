@@ -221,7 +221,7 @@ namespace TaldeVia.Manager
                         SlideShowWindow Wn = NativePresentation.GetSlideShowWindow(m_strPPTFullName);
                         // SlideIndex is 1-based; the export is requested for curIndex - 1, matching
                         // the 0-based index sent to the helper in "SlideSwitch".
-                        int curIndex = (int)Wn.View.Slide.SlideIndex;
+                        int curIndex = Wn.View.Slide.SlideIndex;
                         CreateSlideImage(Wn.Presentation, curIndex - 1);
                         // The timer fires 500 ms after the last slide change, so rapid paging exports
                         // only the slide finally shown; the field is cleared after export so a stale
@@ -407,7 +407,7 @@ namespace TaldeVia.Manager
             try
             {
                 /*得到按照高度等比换算的宽度*/
-                int convertedWidth = (int)((float)ScreenHeight / scale);
+                int convertedWidth = (int)(ScreenHeight / scale);
                 if (convertedWidth <= ScreenWidth)
                 {
                     /*按照高度等比换算区域适合屏幕*/
@@ -417,7 +417,7 @@ namespace TaldeVia.Manager
                 else
                 {
                     /*按照宽度等比换算的高度*/
-                    int convertedHeight = (int)(((float)ScreenWidth) * scale);
+                    int convertedHeight = (int)(ScreenWidth * scale);
                     if (convertedHeight <= ScreenHeight)
                     {
                         /*按照宽度等比换算区域适合屏幕*/
@@ -614,7 +614,7 @@ namespace TaldeVia.Manager
         {
             ClearLastQtExe();
 
-            var instancepath = Path.Combine(Environment.CurrentDirectory.ToString(), "BravevioAddIn.exe");
+            var instancepath = Path.Combine(Environment.CurrentDirectory, "BravevioAddIn.exe");
             Log(instancepath);
             if (!File.Exists(instancepath))
             {
@@ -1001,7 +1001,7 @@ namespace TaldeVia.Manager
                 }
                 try
                 {
-                    ((_Slide)presentation.Slides[index < 1 ? 1 : index]).Export(strPath, "png", width, height);
+                    presentation.Slides[index < 1 ? 1 : index].Export(strPath, "png", width, height);
                 }
                 catch (Exception ex)
                 {

@@ -87,12 +87,7 @@ namespace Microsoft.Office.Interop.PowerPoint
         public Slide this[int index] => items[index - 1];
     }
 
-    public interface _Slide
-    {
-        void Export(string FileName, string FilterName, int ScaleWidth, int ScaleHeight);
-    }
-
-    public class Slide : _Slide
+    public class Slide
     {
         private readonly Presentation presentation;
 
