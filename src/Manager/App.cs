@@ -350,10 +350,10 @@ namespace TaldeVia.Manager
                 }
                 else
                 {
-                    // In PowerPoint a non-full-screen window (IsFullScreen 0) means presenter
+                    // In PowerPoint a non-full-screen window (IsFullScreen msoFalse) means presenter
                     // view; such a begin event is ignored, and nothing is cached or sent to the
                     // helper.
-                    if (Wn.IsFullScreen == 0)
+                    if (Wn.IsFullScreen == MsoTriState.msoFalse)
                     {
                         return;
                     }
