@@ -117,7 +117,7 @@ namespace TaldeVia.Tests
         public void SlideShowKeysAndClicksMoveTheShow()
         {
             var presentation = Show(true, 1);
-            ISlideShow show = App.Instance.GetPresetation(presentation.FullName).SlideShow;
+            ISlideShow show = App.Instance.GetPresentation(presentation.FullName).SlideShow;
             show.KeyPressed(Keys.Right);
             Assert.Equal(1, show.PageIndex);
             show.KeyPressed(Keys.End);

@@ -18,7 +18,7 @@ namespace TaldeVia.Interface
             get;
         }
 
-        PresentationBase GetPresetation(string name);
+        PresentationBase GetPresentation(string name);
 
         INativePresentation GetPowerPoint();
         void Log(string message);

@@ -127,7 +127,7 @@ namespace TaldeVia.Manager
             }
             return null;
         }
-        public PresentationBase GetPresetation(string name)
+        public PresentationBase GetPresentation(string name)
         {
             return NativePresentation.GetPres(name);
         }
@@ -667,9 +667,9 @@ namespace TaldeVia.Manager
                     DoubleModelBlackScreenCache.TryAdd(Wn.Presentation.FullName, true);
                 }
             }
-            catch (Exception VarEx)
+            catch (Exception ex)
             {
-                Log("DoubleScreenShowDoneOperate" + VarEx.Message);
+                Log("DoubleScreenShowDoneOperate" + ex.Message);
             }
 
         }
@@ -737,7 +737,7 @@ namespace TaldeVia.Manager
                 try
                 {
                     //退出放映
-                    var pre = GetPresetation(pptFullName);
+                    var pre = GetPresentation(pptFullName);
                     pre?.SlideShow.SlideExit();
                 }
                 catch (Exception ex)
