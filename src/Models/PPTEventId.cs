@@ -1,4 +1,3 @@
-using PPTAddIn = TaldeVia.Manager.App;
 namespace TaldeVia.Models
 {
     /// <summary>
