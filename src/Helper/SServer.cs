@@ -112,8 +112,8 @@ namespace TaldeVia.Helper {
                 if (socket != null) {
                     // The length counts UTF-16 chars, not UTF-8 bytes, and RequestHandler compares
                     // the header against string length in the same way.
-                    string len = string.Format("[length={0}]{1}", strMsg.Length, strMsg);
-                    byte[] data = Encoding.UTF8.GetBytes(len);
+                    string frame = string.Format("[length={0}]{1}", strMsg.Length, strMsg);
+                    byte[] data = Encoding.UTF8.GetBytes(frame);
                     int sendLength =  socket.Send(data);
 
                     App.Instance.Log("Send Data:" + strMsg + "\treturn:"+ sendLength);
