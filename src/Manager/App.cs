@@ -388,9 +388,8 @@ namespace TaldeVia.Manager
                     DoubleModelCache.TryAdd(Wn.Presentation.FullName, m_Copy);
 
                     // 双屏时记录比例
-                    float widthTmp = Wn.Presentation.PageSetup.SlideWidth;
                     // Height/width ratio, e.g. a 960x540 slide gives 0.5625.
-                    float rate = Wn.Presentation.PageSetup.SlideHeight / widthTmp;
+                    float rate = Wn.Presentation.PageSetup.SlideHeight / Wn.Presentation.PageSetup.SlideWidth;
                     DoubleModelScaleSizeCache[Wn.Presentation.FullName] = ComputeDestSize(rate);
                 }
             }
